@@ -238,6 +238,11 @@ namespace xlast2c
         }
 
         /// <summary>
+        /// The hash tool that StringToHash runs; the command line's -cmdhash sets it.
+        /// </summary>
+        public string m_CmdHashPath = "X:\\payne\\src\\dev\\rage\\tools\\base\\exes\\cmdhash.exe";
+
+        /// <summary>
         /// Gets a hash string by running an external tool with the name, escaping backslashes and
         /// quotes for the command line. If the tool has not exited within two seconds, the literal
         /// "0" is returned. The tool's output is appended after "0x" as it stands, including any
@@ -246,12 +251,12 @@ namespace xlast2c
         public string StringToHash(string str)
         {
             string result = "0";
-            ProcessStartInfo startInfo = new ProcessStartInfo("X:\\payne\\src\\dev\\rage\\tools\\base\\exes\\cmdhash.exe");
+            ProcessStartInfo startInfo = new ProcessStartInfo(m_CmdHashPath);
             startInfo.RedirectStandardOutput = true;
             startInfo.WindowStyle = ProcessWindowStyle.Hidden;
             startInfo.UseShellExecute = false;
             startInfo.Arguments = "-name \"" + (str ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\" -hex";
-            // Process.Start throws if the executable is not present at this fixed path.
+            // Process.Start throws if the executable is not present at that path.
             Process p = Process.Start(startInfo);
             StreamReader reader = p.StandardOutput;
             p.WaitForExit(2000);

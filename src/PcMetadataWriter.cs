@@ -162,7 +162,7 @@ namespace xlast2c
                 System.Drawing.Image systemimage = null;
                 try
                 {
-                    path = m_DirectoryPath + "\\pc\\" + im.Path;
+                    path = Path.Combine(m_DirectoryPath, "pc", im.Path);
                     systemimage = System.Drawing.Image.FromFile(path);
                 }
                 catch
@@ -170,7 +170,7 @@ namespace xlast2c
                     Trace.WriteLine("No PC-specific version found in .\\pc\\" + im.Path);
                     try
                     {
-                        path = m_DirectoryPath + "\\" + im.Path;
+                        path = Path.Combine(m_DirectoryPath, im.Path);
                         systemimage = System.Drawing.Image.FromFile(path);
                     }
                     catch

@@ -369,7 +369,7 @@ namespace xlast2c
             {
                 s += "    bool IsFieldNil(const int fieldIndex) const\n";
                 s += "    {\n";
-                s += "        return 0 != (*((const rage::u64*) m_fieldMask) & (rage::u64(1) << fieldIndex));\n";
+                s += "        return 0 == (*((const rage::u64*) m_fieldMask) & (rage::u64(1) << fieldIndex));\n";
                 s += "    }\n";
                 s += "    void ClearField(const int fieldIndex)\n";
                 s += "    {\n";
