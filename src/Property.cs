@@ -64,9 +64,10 @@ namespace xlast2c
 
         /// <summary>
         /// Adds a named value for each child element called childName, its number taken from the
-        /// valueAttribute attribute, its name from friendlyName and its string from stringId.
+        /// valueAttribute attribute, its name from friendlyName (without spaces when removeSpaces
+        /// is set) and its string from stringId.
         /// </summary>
-        public void AddValues(XmlElement parent, string childName, string valueAttribute)
+        public void AddValues(XmlElement parent, string childName, string valueAttribute, bool removeSpaces = false)
         {
             foreach (XmlNode node in parent.ChildNodes)
             {
@@ -74,7 +75,8 @@ namespace xlast2c
                 if (child != null && child.Name == childName)
                 {
                     PropertyValue value = new PropertyValue(ParseUInt(child.GetAttribute(valueAttribute)), ParseUInt(child.GetAttribute("stringId")));
-                    m_Values.Add(child.GetAttribute("friendlyName"), value);
+                    string name = child.GetAttribute("friendlyName");
+                    m_Values.Add(removeSpaces ? name.Replace(" ", "") : name, value);
                 }
             }
         }

@@ -49,7 +49,8 @@ namespace xlast2c
             presence.Reset("PRESENCE", X_CONTEXT_PRESENCE_ID);
             if (gameConfigProj["Presence"] != null)
             {
-                presence.AddValues(gameConfigProj["Presence"], "PresenceMode", "contextValue");
+                // Named as Presence.GetName names the mode, so its PRESENCE_ID matches.
+                presence.AddValues(gameConfigProj["Presence"], "PresenceMode", "contextValue", true);
             }
             AddMember(presence);
         }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace xlast2c.Tests
@@ -12,9 +13,9 @@ namespace xlast2c.Tests
         [Fact]
         public void OutWritesTheSchemaHeader()
         {
-            string header = RunAndRead("out.h", "-out", Temp("out.h"), "-namespace", "game", "-include", "rage/base.h");
+            string header = RunAndRead("out.h", "-out", Temp("out.h"), "-namespace", "game", "-include", "types.h");
 
-            Assert.Contains("#include \"rage/base.h\"", header);
+            Assert.Contains("#include \"types.h\"", header);
             Assert.Contains("namespace game", header);
             Assert.Contains("class SchemaBase\n{", header);
             Assert.Contains("        FIELD_ID_SCORE = 0x10000001,", header);
@@ -72,16 +73,18 @@ namespace xlast2c.Tests
         [Fact]
         public void StringsFeedPresenceFields()
         {
-            string xlast = File.ReadAllText(ExampleXlast).Replace("</Presence>", "<PresenceMode contextValue=\"2\" friendlyName=\"Racing\" stringId=\"20\" /></Presence>");
+            string xlast = File.ReadAllText(ExampleXlast).Replace("</Presence>", "<PresenceMode contextValue=\"2\" friendlyName=\"On Track\" stringId=\"20\" /></Presence>");
             File.WriteAllText(Temp("racing.xlast"), xlast);
             string output;
 
             Assert.Equal(0, Run(out output, Temp("racing.xlast"), "-strings", Path.Combine(ExampleDir, "strings.xlast"), "-out", Temp("out.h")));
             string header = File.ReadAllText(Temp("out.h"));
-            string racing = header.Substring(header.IndexOf("class Presence_Racing"));
-            racing = racing.Substring(0, racing.IndexOf("\n};"));
-            Assert.Contains("        FIELD_COUNT = 1,", racing);
-            Assert.Contains("        TRACK_CANYON = 1,", racing);
+            string onTrack = header.Substring(header.IndexOf("class Presence_OnTrack"));
+            onTrack = onTrack.Substring(0, onTrack.IndexOf("\n};"));
+            Assert.Contains("        FIELD_COUNT = 1,", onTrack);
+            Assert.Contains("        TRACK_CANYON = 1,", onTrack);
+            string presenceId = Regex.Match(onTrack, "PRESENCE_ID = (\\w+)").Groups[1].Value;
+            Assert.Contains(string.Format("        {0} = 2,", presenceId), header.Substring(header.IndexOf("class SchemaBase")));
         }
 
         [Theory]
