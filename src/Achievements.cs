@@ -41,9 +41,8 @@ namespace xlast2c
             m_Achievements = new System.Collections.Generic.SortedDictionary<uint, Achievement>();
             XmlElement cs = (XmlElement)doc.DocumentElement["GameConfigProject"];
             XmlElement aa = (XmlElement)cs?["Achievements"];
-            // Every child of Achievements is cast to XmlElement. A comment or whitespace node
-            // there would fail the cast or be read as an achievement.
-            XmlElement achs = (XmlElement)aa?.FirstChild;
+            // Only element children of Achievements are read; a comment or text node is skipped.
+            XmlElement achs = (XmlElement)aa?.SelectSingleNode("*");
 
             // Indices start at 1 so that index 0 stays free for PLATINUM in the RSG_NP branch of
             // the generated lookups. For example, the third element read gets index 3.
@@ -103,7 +102,7 @@ namespace xlast2c
                 m_Achievements.Add(ach.m_Prop.Id, ach);
 
                 Trace.WriteLine("  " + ach.m_Prop.Name);
-                achs = (XmlElement)achs.NextSibling;
+                achs = (XmlElement)achs.SelectSingleNode("following-sibling::*");
                 index++;
             }
         }
@@ -244,9 +243,9 @@ namespace xlast2c
 
         /// <summary>
         /// Gets a hash string by running an external tool with the name, escaping backslashes and
-        /// quotes for the command line. If the tool has not exited within two seconds, the literal
-        /// "0" is returned. The tool's output is appended after "0x" as it stands, including any
-        /// trailing newline.
+        /// quotes for the command line. If the tool has not exited within two seconds, it is
+        /// killed and the literal "0" is returned. The tool's output is appended after "0x" as it
+        /// stands, including any trailing newline.
         /// </summary>
         public string StringToHash(string str)
         {
@@ -263,6 +262,9 @@ namespace xlast2c
 
             if (p.HasExited)
                 result = "0x" + reader.ReadToEnd();
+            else
+                p.Kill();
+            p.Dispose();
             return result;
         }
 
@@ -380,7 +382,7 @@ namespace xlast2c
 
                 string sIF = "ELIF";
                 // The first test opens with IF and the rest chain with ELIF. With no achievements,
-                // only ENDIF is emitted, with no opening IF.
+                // there is no IF and no ENDIF.
                 if (achIndx == 0)
                 {
                     sIF = "IF";
@@ -390,7 +392,11 @@ namespace xlast2c
                 result += string.Format("\t\t{2} GET_HASH_KEY(\"{0}\") = nameHash\n\t\t\tRETURN {1}\n", nameOfString, nameOfEnum, sIF);
             }
             // ACHIEVEMENT_COUNT serves as the not-found result.
-            result += "\t\tENDIF\n\n\t\tRETURN ACHIEVEMENT_COUNT\n";
+            if (achIndx > 0)
+            {
+                result += "\t\tENDIF\n";
+            }
+            result += "\n\t\tRETURN ACHIEVEMENT_COUNT\n";
             result += "\tENDFUNC\n\n";
 
             result += string.Format("\t//PURPOSE\n");

@@ -178,7 +178,7 @@ namespace xlast2c
 				// used and a leaderboard needing 12, 10 padding stats are added, and the loop runs
 				// again on the same leaderboard, now at 1000. The index is not advanced in that
 				// case.
-				int statsLeftOnPage = 1000 - (currStatCount % 1000);
+				int statsLeftOnPage = 1000 - ((m_Stats.Count - m_NumStaticStats) % 1000);
 				if (statsLeftOnPage < GetNumStatsRequiredByLb(lb))
 				{
 					for (int padStat = 0; padStat < statsLeftOnPage; padStat++)
@@ -198,16 +198,16 @@ namespace xlast2c
 		}
 
 		/// <summary>
-		/// This counts one EXISTS stat plus one stat per column. A skill board adds 2 more for
-		/// rating and games played. It gives the page-fit size and must match what AddLeaderboard
-		/// adds.
+		/// This counts one EXISTS stat plus one stat per column, or for a skill board 2 for
+		/// rating and games played instead of the columns. It gives the page-fit size and must
+		/// match what AddLeaderboard adds.
 		/// </summary>
 		public int GetNumStatsRequiredByLb(Leaderboard lb)
 		{
 			int numStatsRequired = 1 + lb.Columns.Count;
 			if (lb.IsSkill)
 			{
-				numStatsRequired += 2;
+				numStatsRequired = 1 + 2;
 			}
 
 			return numStatsRequired;
@@ -310,7 +310,7 @@ namespace xlast2c
 				key.GetName(),
 				key.GetId(),
 				AtlasTypeConverter.ToStr(key.GetAtlasType()),
-				key.GetDesc()));
+				System.Security.SecurityElement.Escape(key.GetDesc())));
 		}
 
 		public void WriteStat(AtlasStat stat)
@@ -322,7 +322,7 @@ namespace xlast2c
 					stat.GetId(),
 					"Player",
 					AtlasTypeConverter.ToStr(stat.GetAtlasType()),
-					stat.GetDesc()));
+					System.Security.SecurityElement.Escape(stat.GetDesc())));
 			}
 			else
 			{
@@ -331,7 +331,7 @@ namespace xlast2c
 					stat.GetId(),
 					"Static",
 					AtlasTypeConverter.ToStr(stat.GetAtlasType()),
-					stat.GetDesc(),
+					System.Security.SecurityElement.Escape(stat.GetDesc()),
 					stat.GetValue()));
 			}
 		}

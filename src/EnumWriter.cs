@@ -30,7 +30,7 @@ namespace xlast2c
         
         public void WriteString(String str)
         {
-            if (m_Sw == null)
+            if (m_Sw == null && m_NumFiles == 0)
             {
                 m_Sw = CreateSw(m_Forename + "." + m_Surname);
             }
@@ -41,7 +41,7 @@ namespace xlast2c
 
                 String line = sr.ReadLine();
 
-                while (line != null) //does not write blank lines
+                while (line != null && m_Sw != null) //does not write blank lines
                 {
                     if (line.Length!=0)
                     {

@@ -18,8 +18,8 @@ namespace xlast2c
 			XmlElement root = doc.DocumentElement;
 			XmlElement gcp = root["GameConfigProject"];
 			XmlElement gamerpictures = (gcp!=null) ? gcp["GamerPictures"] : null;
-			// The cast throws if the first child is not an element, for example a comment.
-			XmlElement current = (gamerpictures!=null) ? (XmlElement)gamerpictures.FirstChild : null;
+			// Only element children are read; a comment is skipped.
+			XmlElement current = (gamerpictures!=null) ? (XmlElement)gamerpictures.SelectSingleNode("*") : null;
 
 			m_htGamerPictures = new Hashtable();
 
@@ -33,7 +33,7 @@ namespace xlast2c
 
 				Trace.WriteLine("  "+gamerPicture.Name);
 
-				current = (XmlElement)current.NextSibling;
+				current = (XmlElement)current.SelectSingleNode("following-sibling::*");
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace xlast2c
 			XmlElement root = doc.DocumentElement;
 			XmlElement gcp = root["GameConfigProject"];
 			XmlElement images = (gcp!=null) ? gcp["Images"] : null;
-			XmlElement current = (images!=null) ? (XmlElement)images.FirstChild : null;
+			XmlElement current = (images!=null) ? (XmlElement)images.SelectSingleNode("*") : null;
 
 			m_htImages = new Hashtable();
 
@@ -38,7 +38,7 @@ namespace xlast2c
 
 				Trace.WriteLine("  "+image.Path);
 
-				current = (XmlElement)current.NextSibling;
+				current = (XmlElement)current.SelectSingleNode("following-sibling::*");
 			}
 		}
 

@@ -43,9 +43,8 @@ namespace xlast2c
 
             //find the "StatsViews" node
             XmlElement statsViews = (gameConfigProj != null) ? gameConfigProj["StatsViews"] : null;
-            // Each child of StatsViews is cast to XmlElement, so a comment or text node among them
-            // throws an InvalidCastException.
-            XmlElement statsView = (statsViews != null) ? (XmlElement)statsViews.FirstChild : null;
+            // Only element children of StatsViews are read; a comment or text node is skipped.
+            XmlElement statsView = (statsViews != null) ? (XmlElement)statsViews.SelectSingleNode("*") : null;
 
             // A new list on each Reset, so calling it again replaces the old leaderboards instead
             // of adding to them.
@@ -58,7 +57,7 @@ namespace xlast2c
                 leaderboard = new Leaderboard();
                 leaderboard.Reset(statsView, props);
                 m_Leaderboards.Add(leaderboard);
-                statsView = (XmlElement)statsView.NextSibling;
+                statsView = (XmlElement)statsView.SelectSingleNode("following-sibling::*");
             }
 
             // Gamemode specific leaderboards
@@ -401,7 +400,7 @@ namespace xlast2c
             str += "\t//PURPOSE\n\t//   Returns the leaderboard enum given the game.\n";
             if(isClan)
             {
-                str += "\tFUNC LEADERBOARDS_ENUM GET_CLAN_LEADERBOARD_ENUM_BY_NAME(STRING lbName)\n";
+                str += "\tFUNC CLAN_LEADERBOARDS_ENUM GET_CLAN_LEADERBOARD_ENUM_BY_NAME(STRING lbName)\n";
             }
             else
             {
@@ -410,6 +409,7 @@ namespace xlast2c
             // Names are compared by hash key, so the returned enum depends on GET_HASH_KEY giving
             // a distinct value for each name.
             str += "\n\t\tINT hashedLbName =  GET_HASH_KEY(lbName)\n";
+            bool isFirstTest = true;
             for (int i = 0; i < m_Leaderboards.Count; ++i)
             {
                 Leaderboard lb = (Leaderboard)m_Leaderboards[i];
@@ -420,12 +420,12 @@ namespace xlast2c
                     {
                         lwrClassName = "CLAN_" + lwrClassName;
                     }
-                    // IF goes only on the first list entry. If entry 0 is a skill leaderboard, the
-                    // chain starts with ELIF.
+                    // IF goes only on the first test written, as skill leaderboards are skipped.
                     String str2 = "ELIF";
-                    if(i == 0)
+                    if(isFirstTest)
                     {
                         str2 = "IF";
+                        isFirstTest = false;
                     }
                     if(isClan)
                     {
@@ -439,7 +439,11 @@ namespace xlast2c
                     }
                 }
             }
-            str += "\t\tENDIF\n\n\t\tRETURN ";
+            if(!isFirstTest)
+            {
+                str += "\t\tENDIF\n";
+            }
+            str += "\n\t\tRETURN ";
             if(isClan)
             {
                 str += "CLAN_";

@@ -27,8 +27,8 @@ namespace xlast2c
             m_Name = localizedString.Attributes.GetNamedItem("friendlyName").Value;
             m_htStrings = new Hashtable();
 
-            // Each child is cast to XmlElement, so a comment or text node under the string throws.
-            XmlElement translationNode = (XmlElement)localizedString.FirstChild;
+            // Only element children are read; a comment or text node under the string is skipped.
+            XmlElement translationNode = (XmlElement)localizedString.SelectSingleNode("*");
             Trace.WriteLine("  " + m_Name);
             while (translationNode != null)
             {
@@ -40,7 +40,7 @@ namespace xlast2c
                     Trace.WriteLine(String.Format("    {0} : \"{1}\"", locale, translationNode.InnerText));
                 }
 
-                translationNode = (XmlElement)translationNode.NextSibling;
+                translationNode = (XmlElement)translationNode.SelectSingleNode("following-sibling::*");
             }
         }
         //

@@ -28,7 +28,7 @@ namespace xlast2c
             // Throws if the document has no GameConfigProject or LocalizedStrings element.
             XmlElement locStrings = gameConfigProj["LocalizedStrings"];
 
-            XmlElement locNode = (XmlElement)locStrings.FirstChild;
+            XmlElement locNode = (XmlElement)locStrings.SelectSingleNode("*");
 
             // Locales are found in a first pass and strings in a second pass over the same
             // children, so the child order does not matter.
@@ -42,11 +42,11 @@ namespace xlast2c
                     m_aLocales.Add(locale);
                 }
 
-                locNode = (XmlElement)locNode.NextSibling;
+                locNode = (XmlElement)locNode.SelectSingleNode("following-sibling::*");
             }
 
             m_htTranslations = new Hashtable();
-            locNode = (XmlElement)locStrings.FirstChild;
+            locNode = (XmlElement)locStrings.SelectSingleNode("*");
             while (locNode != null)
             {
                 if (locNode.Name == "LocalizedString")
@@ -61,7 +61,7 @@ namespace xlast2c
                     m_htTranslations[key] = locStr;
                 }
 
-                locNode = (XmlElement)locNode.NextSibling;
+                locNode = (XmlElement)locNode.SelectSingleNode("following-sibling::*");
             }
         }
 
@@ -74,9 +74,9 @@ namespace xlast2c
 
             XmlElement locStrings = gameConfigProj["LocalizedStrings"];
 
-            XmlElement locNode = (XmlElement)locStrings.FirstChild;
+            XmlElement locNode = (XmlElement)locStrings.SelectSingleNode("*");
 
-            locNode = (XmlElement)locStrings.FirstChild;
+            locNode = (XmlElement)locStrings.SelectSingleNode("*");
             while (locNode != null)
             {
                 if (locNode.Name == "LocalizedString")
@@ -86,14 +86,13 @@ namespace xlast2c
                     uint key = Property.ParseUInt(nameAttr.Value);
 
                     // On an id clash the key is multiplied by 1000 until it is free. For example,
-                    // 42 becomes 42000. The uint product wraps on overflow, and a key of 0 would
-                    // never change and would loop forever.
+                    // 42 becomes 42000, and 0 becomes 1000. The uint product wraps on overflow.
                     while (m_htTranslations.Contains(key))
                     {
                         Trace.WriteLine(String.Format("Loc string hash collision detected for id {0} - {1}",
                                                 key,
                                                 ((XmlAttribute)locNode.Attributes.GetNamedItem("friendlyName")).Value));
-                        key = key * 1000;
+                        key = (0 == key) ? 1000 : key * 1000;
                     }
 
                     LocalizedString locStr = new LocalizedString();
@@ -102,7 +101,7 @@ namespace xlast2c
                     m_htTranslations[key] = locStr;
                 }
 
-                locNode = (XmlElement)locNode.NextSibling;
+                locNode = (XmlElement)locNode.SelectSingleNode("following-sibling::*");
            }
         }
         //

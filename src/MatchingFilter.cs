@@ -38,13 +38,13 @@ namespace xlast2c
 
             m_FilterId = Property.ParseUInt(query.Attributes.GetNamedItem("id").Value);
 
-            // The first child of Filters starts the sibling walk. Every sibling is cast to
-            // XmlElement, so an XML comment between filters throws InvalidCastException.
-            XmlElement filter = (XmlElement)query["Filters"].FirstChild;
+            // The first element of Filters starts the walk over its element siblings, so an XML
+            // comment between filters is skipped.
+            XmlElement filter = (XmlElement)query["Filters"].SelectSingleNode("*");
 
             // Get count of conditions.
             m_NumConditions = 0;
-            for (XmlElement condition = filter; null != condition; condition = (XmlElement)condition.NextSibling)
+            for (XmlElement condition = filter; null != condition; condition = (XmlElement)condition.SelectSingleNode("following-sibling::*"))
                 m_NumConditions++;
 
             // The array gets one slot more than the number of filter elements. m_NumConditions is
@@ -55,7 +55,7 @@ namespace xlast2c
 
             // Setup the conditions
             m_NumConditions = 0;
-            for (; null != filter; filter = (XmlElement)filter.NextSibling)
+            for (; null != filter; filter = (XmlElement)filter.SelectSingleNode("following-sibling::*"))
             {
                 string lhs = filter.Attributes.GetNamedItem("left").Value;
                 string rhs = filter.Attributes.GetNamedItem("right").Value;

@@ -16,16 +16,16 @@ namespace xlast2c
             System.Xml.XmlElement constsNode = (matchMakingNode != null) ? matchMakingNode["Constants"] : null;
             // Each missing level yields null, so an absent section gives an empty filter list
             // instead of throwing.
-            System.Xml.XmlElement iterator = (filtersNode != null) ? (System.Xml.XmlElement)filtersNode.FirstChild : null;
+            System.Xml.XmlElement iterator = (filtersNode != null) ? (System.Xml.XmlElement)filtersNode.SelectSingleNode("*") : null;
 
             // create a fake property collection
             PropertyCollection fake_props = new PropertyCollection(eLeaderboardtypes.LEADERBOARD_TYPE_PLAYER);
 
             System.Diagnostics.Trace.WriteLine("Collecting matchmaking queries...");
             m_Filters = new System.Collections.ArrayList();
-            // Every sibling is cast to XmlElement, so a comment or text node between queries makes
-            // the cast fail.
-            for (; iterator != null; iterator = (System.Xml.XmlElement)iterator.NextSibling)
+            // Only element siblings are walked, so a comment or text node between queries is
+            // skipped.
+            for (; iterator != null; iterator = (System.Xml.XmlElement)iterator.SelectSingleNode("following-sibling::*"))
             {
                 MatchingFilter mf = new MatchingFilter();
                 mf.Reset(iterator, props, fake_props);

@@ -182,6 +182,7 @@ namespace xlast2c
                 // the file's raw bytes.
                 if(systemimage != null)
                 {
+                    systemimage.Dispose();
                     FileInfo fi = new FileInfo(path);
                     if(fi.Exists)
                     {

@@ -741,9 +741,8 @@ namespace xlast2c
                 m_IsResetWeekly = m_IsResetMonthly = m_IsResetBimonthly = m_IsResetAnnually = false;
             }
 
-            // Every child of Columns is cast to XmlElement, so a non-element child such as a
-            // comment gives null and ends the loop early.
-            for(XmlElement currColumnElement=(XmlElement) statsView["Columns"].FirstChild; currColumnElement!=null; currColumnElement=(XmlElement) currColumnElement.NextSibling)
+            // Only element children of Columns are walked, so a comment is skipped.
+            for(XmlElement currColumnElement=(XmlElement) statsView["Columns"].SelectSingleNode("*"); currColumnElement!=null; currColumnElement=(XmlElement) currColumnElement.SelectSingleNode("following-sibling::*"))
             {
                 //This is the scope of the stat on the user so we read it and save it off.
                 XmlElement propertyElement = currColumnElement["Property"];
@@ -766,7 +765,9 @@ namespace xlast2c
                 string columnName = currColumnElement.Attributes.GetNamedItem("friendlyName").Value;
                 string columnAttributeId = currColumnElement.Attributes.GetNamedItem("attributeId").Value;
                 uint columnId = Property.ParseUInt(columnAttributeId);
-                string columnAgg = currColumnElement["Property"]["Aggregation"].Attributes.GetNamedItem("type").Value;
+                // A Context column may have no Aggregation element; its value is the last one set.
+                XmlElement aggregationElement = (propertyElement ?? currColumnElement["Context"])["Aggregation"];
+                string columnAgg = (null != aggregationElement) ? aggregationElement.Attributes.GetNamedItem("type").Value : "Last";
 
                 // tag property to be stored in our context data blob in the leaderboard
                 prop.IsUsedInLeaderboard = true;

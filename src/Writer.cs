@@ -25,7 +25,7 @@ namespace xlast2c
         
         public void WriteString(String str)
         {
-            if (m_Sw == null)
+            if (m_Sw == null && m_NumFiles == 0)
             {
                 // The file opens on the first write. A read-only target leaves m_Sw null, so every
                 // write is then dropped without notice.
@@ -40,7 +40,7 @@ namespace xlast2c
 
                 // Blank lines are dropped and not counted, so generated text must not depend on
                 // empty lines.
-                while (line != null) //does not write blank lines
+                while (line != null && m_Sw != null) //does not write blank lines
                 {
                     if (line.Length!=0)
                     {
@@ -57,7 +57,8 @@ namespace xlast2c
                             // For "out" and "h", the second file is out1.h.
                             String newFileName = String.Format("{0}{1}.{2}", m_Forename, m_NumFiles, m_Surname);
 
-                            //write an include to the next file
+                            //close the namespace, then write an include to the next file
+                            m_Sw.WriteLine("\n};" + String.Format(" //namespace {0}\n", m_Namespace));
                             m_Sw.WriteLine(String.Format("\n#include \"{0}\"\n", newFileName));
 
                             //ending of include guard
@@ -73,8 +74,8 @@ namespace xlast2c
         }
 
         /// <summary>
-        /// Only the last file closes the namespace. Each earlier file opened its own namespace
-        /// block, which its #include of the next file closes.
+        /// Closes the last file's namespace. Each earlier file closed its own namespace block
+        /// before its #include of the next file.
         /// </summary>
         public void Close()
         {

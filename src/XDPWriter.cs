@@ -45,8 +45,9 @@ namespace xlast2c
             ProcessStartInfo start = new ProcessStartInfo();
             start.FileName = "cmd.EXE";
             start.WindowStyle = ProcessWindowStyle.Hidden;
-            // Note the path is passed ahead of "/c", so cmd receives it as a plain argument.
-            start.Arguments = string.Format("\"{0}\" XDK /c", xdkPath);
+            // cmd /c runs the tool with the package path, title id and service config. The whole
+            // command is quoted once more, because cmd strips the first and last quote.
+            start.Arguments = string.Format("/c \"\"{0}\" \"{1}\" {2} \"{3}\"\"", xdkPath, packagePath, xb1TitleId, xb1ServiceConfig);
             Process proc = Process.Start(start);
             // Close releases the handle without waiting; the tool's result is never observed.
             proc.Close();

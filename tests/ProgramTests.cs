@@ -52,6 +52,70 @@ namespace xlast2c.Tests
         }
 
         [Fact]
+        public void ClanLbEnumLooksUpTheClanEnum()
+        {
+            string script = RunAndRead("lb.sch", "-clan", "-lbenum", Temp("lb.txt"));
+
+            Assert.Contains("\tFUNC CLAN_LEADERBOARDS_ENUM GET_CLAN_LEADERBOARD_ENUM_BY_NAME(STRING lbName)\n", script);
+        }
+
+        [Fact]
+        public void HashChainsOpenWithIf()
+        {
+            string xlast = File.ReadAllText(ExampleXlast);
+            File.WriteAllText(Temp("skill.xlast"), xlast.Replace("<StatsView id=\"1\"", "<StatsView id=\"4294901761\""));
+            File.WriteAllText(Temp("noach.xlast"), Regex.Replace(xlast, "<Achievements>.*</Achievements>", "<Achievements />", RegexOptions.Singleline));
+            string output;
+
+            Assert.Equal(0, Run(out output, Temp("skill.xlast"), "-lbenum", Temp("lb.txt")));
+            Assert.Contains("\t\tINT hashedLbName =  GET_HASH_KEY(lbName)\n\t\tIF GET_HASH_KEY(\"Leaderboard_LapTimes\")", File.ReadAllText(Temp("lb.sch")));
+            Assert.Equal(0, Run(out output, Temp("noach.xlast"), "-achenum", Temp("ach.txt")));
+            Assert.DoesNotContain("\t\tENDIF", File.ReadAllText(Temp("ach.sch")));
+        }
+
+        [Fact]
+        public void CommentsAmongElementsAreSkipped()
+        {
+            string xlast = File.ReadAllText(ExampleXlast);
+            foreach (string list in new string[] { "<LocalizedStrings>", "<Queries>", "<Filters>", "<StatsViews>", "<Columns>", "<Achievements>", "<GamerPictures>", "<Images>" })
+            {
+                xlast = xlast.Replace(list, list + "<!-- note -->");
+            }
+            xlast = xlast.Replace("<Translation locale=\"en-US\">Easy", "<!-- note --><Translation locale=\"en-US\">Easy");
+            File.WriteAllText(Temp("comments.xlast"), xlast);
+            string output;
+
+            Assert.Equal(0, Run(out output, Temp("comments.xlast"), "-script", Temp("script.txt")));
+            string script = File.ReadAllText(Temp("script.sch"));
+            Assert.Contains("ENUM MATCHINGFILTER_QUICKRACE_DIFFICULTY", script);
+            Assert.Contains("    ACHIEVEMENT_MARATHON = 2", script);
+            Assert.Contains("    GAMERPICTURE_RED_CAR = 1", script);
+        }
+
+        [Fact]
+        public void ContextColumnTakesTheLastValue()
+        {
+            File.WriteAllText(Temp("context.xlast"), File.ReadAllText(ExampleXlast).Replace("<Property id=\"0x20000003\"><Aggregation type=\"Sum\" /></Property>", "<Context id=\"0x00000002\" />"));
+            string output;
+
+            Assert.Equal(0, Run(out output, Temp("context.xlast"), "-out", Temp("out.h")));
+            Assert.Contains("    Total_Distance( AGG_LAST ) : COLUMN_ID_TRACK - LBCOLUMNTYPE_INT32", File.ReadAllText(Temp("out.h")));
+        }
+
+        [Fact]
+        public void AppendedStringWithClashingIdZeroIsKept()
+        {
+            string xlast = File.ReadAllText(ExampleXlast).Replace("<LocalizedString id=\"1\" ", "<LocalizedString id=\"0\" ");
+            File.WriteAllText(Temp("zero.xlast"), xlast);
+            string output = null;
+
+            System.Threading.Tasks.Task<int> run = System.Threading.Tasks.Task.Run(() => Run(out output, Temp("zero.xlast"), "-strings", Temp("zero.xlast"), "-out", Temp("out.h")));
+            Assert.True(run.Wait(60000), "the run did not end");
+            Assert.Equal(0, run.Result);
+            Assert.Contains("Loc string hash collision detected for id 0 - X_STRINGID_TITLENAME", output);
+        }
+
+        [Fact]
         public void AchEnumWritesScriptFile()
         {
             string script = RunAndRead("ach.sch", "-achenum", Temp("ach.txt"));

@@ -10,7 +10,7 @@ namespace xlast2c.Tests
     public class Xb1Tests : ExampleRun
     {
         [Fact]
-        public void Xb1StartsTheInterpreterWithTheXdkPath()
+        public void Xb1StartsTheToolThroughTheInterpreter()
         {
             File.WriteAllText(Temp("xdk.cmd"), "");
             File.WriteAllText(Temp("package.xml"), "");
@@ -25,7 +25,7 @@ namespace xlast2c.Tests
             process.WaitForExit();
 
             Assert.Equal(0, process.ExitCode);
-            Assert.Contains(string.Format("cmd.EXE {0} XDK /c", Temp("xdk.cmd")), output);
+            Assert.Contains(string.Format("cmd.EXE /c {0} {1} 0x12345678 config.xml", Temp("xdk.cmd"), Temp("package.xml")), output);
         }
 
         [Fact]
